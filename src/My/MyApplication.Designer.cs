@@ -1,0 +1,17 @@
+namespace ExecuteMACROParameterfile.My
+{
+    using Microsoft.VisualBasic.ApplicationServices;
+    using System.Diagnostics;
+    using System.CodeDom.Compiler;
+    using System.ComponentModel;
+
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    [GeneratedCode("MyTemplate", "8.0.0.0")]
+    internal class MyApplication : ConsoleApplicationBase
+    {
+        [DebuggerNonUserCode]
+        public MyApplication()
+        {
+        }
+    }
+}
