@@ -94,9 +94,17 @@ namespace ExecuteMACROParameterfile
             }
             else
             {
-                // Here errfilename is still empty, so this write has no usable target; the
-                // exception it raises is not caught here.
-                global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe: Arguments missing\r\n", true);
+                // Here errfilename is still empty, so this write has no usable target; its error
+                // is ignored, so the helper still removes macro.sta and exits with -1.
+                try
+                {
+                    global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe: Arguments missing\r\n", true);
+                }
+                catch (Exception projectError)
+                {
+                    ProjectData.SetProjectError(projectError);
+                    ProjectData.ClearProjectError();
+                }
                 result = -1;
             }
             // Runs on every path, including failed checks, so a leftover macro.sta is removed

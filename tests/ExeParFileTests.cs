@@ -76,6 +76,12 @@ namespace ExecuteMACROParameterfile.Tests
             Assert.Contains("rain.txt 3", Read("macro.out"));
         }
 
+        [Fact]
+        public void MissingArgumentsExitWithMinusOne()
+        {
+            Assert.Equal(255, Run());
+        }
+
         [Theory]
         [InlineData("model", "EXEPARFILE.exe: Macro52Model.exe is missing")]
         [InlineData("parameter file", "EXEPARFILE.exe: Parameter file missing.")]
