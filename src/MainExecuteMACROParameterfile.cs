@@ -19,10 +19,9 @@ namespace ExecuteMACROParameterfile
             if (cmdArgs.Length > 0)
             {
                 // The error file name is built from the first argument by replacing every "par"
-                // with "err", in any part of the name and with case-sensitive matching, so a name
-                // without "par" makes the error file the parameter file itself. The error file
-                // always sits in the program directory.
-                errfilename = global::ExecuteMACROParameterfile.My.MyProject.Application.Info.DirectoryPath + "\\" + Strings.Replace(cmdArgs[0], "par", "err", 1, -1, CompareMethod.Binary);
+                // with "err", in any part of the name and in any case, so "run.PAR" gives
+                // "run.err". The error file always sits in the program directory.
+                errfilename = global::ExecuteMACROParameterfile.My.MyProject.Application.Info.DirectoryPath + "\\" + Strings.Replace(cmdArgs[0], "par", "err", 1, -1, CompareMethod.Text);
                 if (!CheckFiles(path, ref errfilename, cmdArgs))
                 {
                     result = -1;

@@ -68,11 +68,15 @@ namespace ExecuteMACROParameterfile.Tests
             Assert.False(File.Exists(Path.Combine(dir, "run.err")));
         }
 
-        [Fact]
-        public void UnknownOptionIsLoggedAndTheRunGoesOn()
+        [Theory]
+        [InlineData("run.par", "run.err")]
+        [InlineData("RUN.PAR", "RUN.err")]
+        public void UnknownOptionIsLoggedAndTheRunGoesOn(string parameterFile, string errorFile)
         {
-            Assert.Equal(0, Run("run.par", "-fast"));
-            Assert.Contains("EXEPARFILE.exe  Unknown argument: -fast", Read("run.err"));
+            File.WriteAllText(Path.Combine(dir, parameterFile), Setup);
+            Assert.Equal(0, Run(parameterFile, "-fast"));
+            Assert.Contains("EXEPARFILE.exe  Unknown argument: -fast", Read(errorFile));
+            Assert.Equal(Setup, Read(parameterFile));
             Assert.Contains("rain.txt 3", Read("macro.out"));
         }
 
