@@ -33,7 +33,7 @@ namespace ExecuteMACROParameterfile
                 else
                 {
                     CMACROSimulation m_sim = new CMACROSimulation(null);
-                    if (!LoadFromParameterFile(ref m_sim, cmdArgs[0], errfilename))
+                    if (!LoadFromParameterFile(ref m_sim, path + "\\" + cmdArgs[0], errfilename))
                     {
                         result = -1;
                     }
@@ -192,8 +192,8 @@ namespace ExecuteMACROParameterfile
                         return false;
                     }
                     // The parameter file name is resolved relative to the program directory, not
-                    // the working directory, so a full path in the argument is appended to the
-                    // directory as it stands.
+                    // the working directory, and loaded from there; a full path in the argument
+                    // is appended to the directory as it stands.
                     if (!withBlock.FileExists(path + "\\" + cmdargs[0]))
                     {
                         withBlock.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe: Parameter file missing.\r\n", true);

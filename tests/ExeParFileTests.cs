@@ -12,9 +12,11 @@ namespace ExecuteMACROParameterfile.Tests
 
         private readonly string dir = Path.Combine(Path.GetTempPath(), "exeparfile-" + Guid.NewGuid().ToString("N"));
 
+        private string workingDir;
+
         public ExeParFileTests()
         {
-            Directory.CreateDirectory(dir);
+            workingDir = Directory.CreateDirectory(dir).FullName;
             foreach (string file in new[] { "EXEPARFILE.exe", "MACRO5.dll", "Macro52Model.exe" })
             {
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(dir, file));
@@ -31,7 +33,7 @@ namespace ExecuteMACROParameterfile.Tests
 
         private int Run(params string[] args)
         {
-            ProcessStartInfo start = new ProcessStartInfo("mono", "EXEPARFILE.exe " + string.Join(" ", args)) { WorkingDirectory = dir, UseShellExecute = false };
+            ProcessStartInfo start = new ProcessStartInfo("mono", Path.Combine(dir, "EXEPARFILE.exe") + " " + string.Join(" ", args)) { WorkingDirectory = workingDir, UseShellExecute = false };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (Process process = Process.Start(start))
             {
@@ -53,6 +55,14 @@ namespace ExecuteMACROParameterfile.Tests
             Assert.Equal("RainfallFile=" + rain + "\r\nMetFile=" + dir + "\\met.txt\r\nMACROOutputFile=macro.out\r\n", Read("indump.tmp"));
             Assert.Equal(rain + " 3\n" + dir + "\\met.txt 2\n", Read("macro.out").Replace("\r\n", "\n"));
             Assert.False(File.Exists(Path.Combine(dir, "run.err")));
+        }
+
+        [Fact]
+        public void ParameterFileIsLoadedFromTheProgramDirectoryWhateverTheWorkingDirectory()
+        {
+            workingDir = Directory.CreateDirectory(Path.Combine(dir, "elsewhere")).FullName;
+            Assert.Equal(0, Run("run.par"));
+            Assert.Contains("MetFile=" + dir + "\\met.txt", Read("indump.tmp"));
         }
 
         [Fact]
