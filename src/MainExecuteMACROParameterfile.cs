@@ -46,8 +46,8 @@ namespace ExecuteMACROParameterfile
                         try
                         {
                             string indumpFile = path + "\\indump.tmp";
-                            // Failure to write the input file is logged but does not stop the run:
-                            // the model is still started and the exit code stays 0.
+                            // Failure to write the input file is logged, the model is not started
+                            // and the exit code is -1.
                             m_sim.WriteIndump(ref indumpFile);
                         }
                         catch (Exception ex)
@@ -55,6 +55,7 @@ namespace ExecuteMACROParameterfile
                             ProjectData.SetProjectError(ex);
                             Exception ex2 = ex;
                             global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe Failed to write MACRO input file: " + ex2.Message + "\r\n", true);
+                            result = -1;
                             ProjectData.ClearProjectError();
                         }
                         try
@@ -62,13 +63,17 @@ namespace ExecuteMACROParameterfile
                             // The model is looked up in the program directory and run hidden; with
                             // b_wait false the helper returns without waiting, so the cleanup that
                             // follows can run while the model is still working.
-                            Interaction.Shell(global::ExecuteMACROParameterfile.My.MyProject.Application.Info.DirectoryPath + "\\Macro52Model.exe", AppWinStyle.Hide, b_wait, -1);
+                            if (result == 0)
+                            {
+                                Interaction.Shell(global::ExecuteMACROParameterfile.My.MyProject.Application.Info.DirectoryPath + "\\Macro52Model.exe", AppWinStyle.Hide, b_wait, -1);
+                            }
                         }
                         catch (Exception ex3)
                         {
                             ProjectData.SetProjectError(ex3);
                             Exception ex4 = ex3;
                             global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe Failed to start the simulation: " + ex4.Message + "\r\n", true);
+                            result = -1;
                             ProjectData.ClearProjectError();
                         }
                         try

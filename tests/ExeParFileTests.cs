@@ -116,5 +116,22 @@ namespace ExecuteMACROParameterfile.Tests
             Assert.Contains(logged, Read("run.err"));
             Assert.False(File.Exists(Path.Combine(dir, "indump.tmp")));
         }
+
+        [Theory]
+        [InlineData("input file", "EXEPARFILE.exe Failed to write MACRO input file")]
+        [InlineData("model", "EXEPARFILE.exe Failed to start the simulation")]
+        public void FailedModelRunIsLoggedAndExitsWithMinusOne(string failing, string logged)
+        {
+            if (failing == "input file")
+            {
+                Directory.CreateDirectory(Path.Combine(dir, "indump.tmp"));
+            }
+            else
+            {
+                File.WriteAllText(Path.Combine(dir, "Macro52Model.exe"), "not a program");
+            }
+            Assert.Equal(255, Run("run.par"));
+            Assert.Contains(logged, Read("run.err"));
+        }
     }
 }
