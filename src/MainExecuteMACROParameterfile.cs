@@ -53,8 +53,7 @@ namespace ExecuteMACROParameterfile
                         catch (Exception ex)
                         {
                             ProjectData.SetProjectError(ex);
-                            Exception ex2 = ex;
-                            global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe Failed to write MACRO input file: " + ex2.Message + "\r\n", true);
+                            global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe Failed to write MACRO input file: " + ex.Message + "\r\n", true);
                             result = -1;
                             ProjectData.ClearProjectError();
                         }
@@ -71,8 +70,7 @@ namespace ExecuteMACROParameterfile
                         catch (Exception ex3)
                         {
                             ProjectData.SetProjectError(ex3);
-                            Exception ex4 = ex3;
-                            global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe Failed to start the simulation: " + ex4.Message + "\r\n", true);
+                            global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe Failed to start the simulation: " + ex3.Message + "\r\n", true);
                             result = -1;
                             ProjectData.ClearProjectError();
                         }
@@ -89,8 +87,7 @@ namespace ExecuteMACROParameterfile
                         catch (Exception ex5)
                         {
                             ProjectData.SetProjectError(ex5);
-                            Exception ex6 = ex5;
-                            global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe An error occured: " + ex6.Message + "\r\n", true);
+                            global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe An error occured: " + ex5.Message + "\r\n", true);
                             ProjectData.ClearProjectError();
                         }
                     }
@@ -173,8 +170,7 @@ namespace ExecuteMACROParameterfile
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
-                global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe An error occured: " + ex2.Message + "\r\n", true);
+                global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe An error occured: " + ex.Message + "\r\n", true);
                 result = false;
                 ProjectData.ClearProjectError();
             }
@@ -209,8 +205,7 @@ namespace ExecuteMACROParameterfile
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
-                global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe " + ex2.Message + "\r\n", true);
+                global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe " + ex.Message + "\r\n", true);
                 ProjectData.ClearProjectError();
                 return false;
             }
@@ -257,8 +252,7 @@ namespace ExecuteMACROParameterfile
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
-                global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfile, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe Error checking for driving data: " + ex2.Message + "\r\n", true);
+                global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfile, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe Error checking for driving data: " + ex.Message + "\r\n", true);
                 result = false;
                 ProjectData.ClearProjectError();
             }
