@@ -67,10 +67,10 @@ namespace ExecuteMACROParameterfile
                                 Interaction.Shell(global::ExecuteMACROParameterfile.My.MyProject.Application.Info.DirectoryPath + "\\Macro52Model.exe", AppWinStyle.Hide, b_wait, -1);
                             }
                         }
-                        catch (Exception ex3)
+                        catch (Exception ex)
                         {
-                            ProjectData.SetProjectError(ex3);
-                            global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe Failed to start the simulation: " + ex3.Message + "\r\n", true);
+                            ProjectData.SetProjectError(ex);
+                            global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe Failed to start the simulation: " + ex.Message + "\r\n", true);
                             result = -1;
                             ProjectData.ClearProjectError();
                         }
@@ -84,10 +84,10 @@ namespace ExecuteMACROParameterfile
                                 global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.DeleteFile(global::ExecuteMACROParameterfile.My.MyProject.Application.Info.DirectoryPath + "\\macro_log.txt", Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.DeletePermanently);
                             }
                         }
-                        catch (Exception ex5)
+                        catch (Exception ex)
                         {
-                            ProjectData.SetProjectError(ex5);
-                            global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe An error occured: " + ex5.Message + "\r\n", true);
+                            ProjectData.SetProjectError(ex);
+                            global::ExecuteMACROParameterfile.My.MyProject.Computer.FileSystem.WriteAllText(errfilename, Conversions.ToString(DateAndTime.Now) + " EXEPARFILE.exe An error occured: " + ex.Message + "\r\n", true);
                             ProjectData.ClearProjectError();
                         }
                     }
